@@ -99,7 +99,7 @@ public class Ball : MonoBehaviour
 					if (b.boostFlag.activeSelf) {
 						StartBoostEffect ();
 						ph.SetBoost ();
-					} else if (ph.Jump (b.hyperJumpFlag.activeSelf ? JUMP_TYPE.HIGH : JUMP_TYPE.NORMAL)) {
+					} else if (ph.Jump (b.hyperJumpFlag.activeSelf ? JUMP_TYPE.HYPER : JUMP_TYPE.NORMAL)) {
 						// Snaps the ball onto the block top so drift between physics steps doesn't
 						// accumulate across bounces.
 						this.transform.position = new Vector3 (transform.position.x, b.transform.position.y + ballPFix, b.transform.position.z);

@@ -198,7 +198,7 @@ public class Block : MonoBehaviour
 
 
 
-	public void Moving (bool isMoving, bool fw, bool isPingPong,int movingtype)
+	public void Moving (bool isMoving, bool fw, bool isPingPong = false,int movingtype = 0)
 	{
 		this.isMoving = isMoving;
 		if (isMoving) {

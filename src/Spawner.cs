@@ -27,7 +27,8 @@ public class Spawner : MonoBehaviour,GameSubscriber
     [HideInInspector]
     public float fullTime;
 
-    private Vector3 blockScale;
+    [HideInInspector]
+    public Vector3 blockScale;
 
     private GameObject cloneTrees;
 
@@ -625,6 +626,8 @@ public class Spawner : MonoBehaviour,GameSubscriber
         float currentMusicTime = SuperpoweredSDK.instance.GetPosition() - RemoteCfg.GetFloat(RemoteCfg.Key.FixLatency);
         return currentMusicTime;
     }
+
+    public void gamePrepare() { gamePrepare(true); }
 
     public void gamePrepare(bool resetBG=true)
     {        

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BackgroundLine : MonoBehaviour
+{
+    public void RunAnimation()
+    {
+        GetComponent<Animation>().Play();
+    }
+}
