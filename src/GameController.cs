@@ -476,6 +476,9 @@ public class GameController : MonoBehaviour
         {
             if (Input.GetMouseButton(0))
                 destination = centerX + (Input.mousePosition.x - mousePos.x) * RemoteCfg.GetFloat(RemoteCfg.Key.FingerSpeed) / Screen.width;
+            // Autoplay owns x while no finger is down, so the target follows the ball.
+            else if (Configuration.instance.isAutoPlay)
+                destination = Ball.b.transform.position.x;
 
             // The ball eases toward the target each frame, faster at higher time scale and bmp,
             // slower at higher sensitivity.

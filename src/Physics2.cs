@@ -328,9 +328,9 @@ public class Physics2 : MonoBehaviour
             Spawner.s.extraPositionY = 0f;
             for (int i = 0; i < Spawner.s.blockList.Count; i++)
             {
-                // The fifth block is moved under the ball's X when the ball is within
-                // GetMaxDistance, so it can be reached.
-                if (i == 4 && transform.position.x < Spawner.s.GetMaxDistance())
+                // The fifth block is moved under the ball's X; the axis was just set to it, so the
+                // ball is always within reach.
+                if (i == 4)
                 {
                     Spawner.s.blockList[i].transform.position = Util.SetPositionXY(Spawner.s.blockList[i].transform.position, transform.position.x, _positionY);
                     Spawner.s.blockList[i].ResetBlockState();
@@ -344,6 +344,10 @@ public class Physics2 : MonoBehaviour
 
                 Spawner.s.maxPosition = Spawner.s.blockList[i].transform.position;
             }
+            // Autoplay aims at the queue: it holds the blocks after the landing block, in their new order.
+            Spawner.s.blockQueue.Clear();
+            for (int i = 5; i < Spawner.s.blockList.Count; i++)
+                Spawner.s.blockQueue.Enqueue(Spawner.s.blockList[i]);
         }
 
         for (int i = 0; i < boostRoadDiamonds.Count; i++)

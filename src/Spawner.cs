@@ -168,9 +168,9 @@ public class Spawner : MonoBehaviour,GameSubscriber
         var pos = bl.transform.position;
         float[]positions = GetMapPositions();
         int randomPosId = 0;
-        // After the initial fill, each recycled block is stacked one span above the highest placed
-        // block. During the fill its height is span times index instead.
-        if (spawnCount > RemoteCfg.GetInt (RemoteCfg.Key.Block_Total)) {
+        // Every block after the first is stacked one span above the last placed block, so a
+        // HyperJump gap lifts all the blocks after it.
+        if (spawnCount > 0) {
             pos.y = RemoteCfg.GetFloat (RemoteCfg.Key.Block_Span) + maxPosition.y;
             pos.z = RemoteCfg.GetFloat (RemoteCfg.Key.Block_SpanZ) + maxPosition.z;
         } else {

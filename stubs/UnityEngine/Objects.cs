@@ -288,7 +288,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsNotSerialized && !f.IsInitOnly)
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly)
                         f.SetValue(dst, Remap(f.GetValue(src), map));
                 }
             }
