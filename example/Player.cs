@@ -122,7 +122,8 @@ public class Player
             landings++;
             afterBoost = false;
             Print("landing on block " + (landed == null ? "?" : landed.name + " (" + landed.currentStage + ")") + ": score " + c.GetScore()
-                + (popup == null ? "" : ", popup \"" + popup.text.Replace("\n", " ") + "\""));
+                + (popup == null ? "" : ", popup \"" + popup.text.Replace("\n", " ") + "\"")
+                + (c.isLevel ? ", progress bar " + UIController.ui.levelUI.progressBar.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) : ""));
         }
         score = c.GetScore();
         if (c.diamond > diamond)

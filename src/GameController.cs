@@ -469,6 +469,9 @@ public class GameController : MonoBehaviour
             UIController.ui.gameui.SetActive(false);
             if (isLevel)
                 UIController.ui.levelUI.gameStart();
+            // As at a game start, the block under the ball leaves the queue that autoplay aims at.
+            if (Spawner.s.blockQueue.Count > 0)
+                Spawner.s.blockQueue.Dequeue();
             isSwitchingLevel = false;
         }
 
