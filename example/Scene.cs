@@ -33,7 +33,6 @@ public static class Scene
     public static void Build(string songPath, bool autoPlay)
     {
         EngineLoop.Reset();
-        Input.Release();
 
         Add<RemoteFilesData>("RemoteFilesData");
         Configuration config = Add<Configuration>("Configuration");

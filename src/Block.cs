@@ -156,10 +156,10 @@ public class Block : MonoBehaviour
 			subMa [0].color = s.blockBottom;
 			subMa [1].color = s.blockBody;
 			subMa [2].color = s.blockTop;
-			// ColorSet is a class, so this alpha change persists in the shared set; body materials
-			// are assigned before it so only the shadow uses the faded colour.
-			s.blockBody.a = 0.25f;
-			shadowRender.color = s.blockBody;
+			// The shadow takes the body colour faded; the shared set keeps it whole for the next block.
+			Color shadow = s.blockBody;
+			shadow.a = 0.25f;
+			shadowRender.color = shadow;
 		} else {
 			ma [2].SetTexture ("_MainTex", s.mainTexture);
 			subMa [2].SetTexture ("_MainTex", s.subTexture);

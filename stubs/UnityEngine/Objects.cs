@@ -8,15 +8,37 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+    /// <summary>An object of a cleared scene is destroyed: like a missing one, it compares equal to null.</summary>
     public class Object
     {
         string ownName;
+        internal bool destroyed;
 
         public virtual string name { get { return ownName; } set { ownName = value; } }
 
         public static implicit operator bool(Object o)
         {
-            return !ReferenceEquals(o, null);
+            return !ReferenceEquals(o, null) && !o.destroyed;
+        }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            return a ? ReferenceEquals(a, b) : !b;
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object other)
+        {
+            return ReferenceEquals(this, other);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
         }
 
         public static Object Instantiate(Object original)
@@ -44,6 +66,7 @@ namespace UnityEngine
         public GameObject(string name = "GameObject")
         {
             this.name = name;
+            EngineLoop.gameObjects.Add(this);
             EngineLoop.Attach(this, new Transform());
         }
 

@@ -40,6 +40,12 @@ namespace UnityEngine
             held = false;
         }
 
+        internal static void Reset()
+        {
+            held = pressed = down = false;
+            mousePosition = Vector3.zero;
+        }
+
         internal static void BeginFrame()
         {
             down = pressed;
