@@ -247,7 +247,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger = true;
         public Vector3 center;
         public Vector3 size = Vector3.one;
         [NonSerialized] internal int id;
@@ -259,7 +258,6 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public bool isKinematic = true;
     }
 
     [AttributeUsage(AttributeTargets.Field)]

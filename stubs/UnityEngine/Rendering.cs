@@ -71,7 +71,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
     }
 
     public class TrailRenderer : Renderer
@@ -147,8 +146,6 @@ namespace UnityEngine
 
         public struct Burst
         {
-            public float time;
-            public short count;
         }
 
         public struct MainModule
