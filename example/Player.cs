@@ -139,9 +139,7 @@ public class Player
             Print("level " + gameLevel + " complete: GameLevel saved as " + CoreData.GetGameLevel());
         gameLevel = CoreData.GetGameLevel();
         string text = UIController.ui.levelUI.levelText.text;
-        if (c.isLevel && text != levelText && levelText != null && !c.game)
-            Print("level " + text + " starts");
-        if (c.isLevel && text != levelText && levelText != null && c.game)
+        if (c.isLevel && text != levelText && levelText != null)
             Print("level " + text + " flies in");
         levelText = text;
         if (UIController.ui.continueui.activeSelf && !continueShown)
