@@ -125,7 +125,13 @@ public static class Scene
 
     /// <summary>
     /// The camera rig; the collector sits well below it and recycles the blocks left behind; the death
-    /// trigger sits between them, just below the rig, so a ball that misses falls into it.
+    /// trigger sits between them, so a ball that misses falls into it. The trigger's top, 4.2 below the rig,
+    /// lies half-way between two limits found in trial runs. When a boost ends the rig is level with the ball's
+    /// peak and the fifth block about three below it; a block a NonStop stage left at half height must meet the
+    /// falling ball (up to 1.6 a frame) a frame before the trigger does: the top must lie over 3.6 below the rig.
+    /// A ball that misses the second block falls back toward block 0, about 6 below the rig then; it must meet
+    /// the trigger no later than block 0's box (in one frame the trigger, made before the blocks, goes first):
+    /// the top must lie less than 4.8 below the rig.
     /// </summary>
     static GameObject BuildCameraRig()
     {
@@ -138,7 +144,7 @@ public static class Scene
         Add<SpriteRenderer>("Ring0", explosion.transform);
         Add<SpriteRenderer>("Ring1", explosion.transform);
         Box(Add<Colletor>("Colletor", rig.transform).gameObject, new Vector3(0, -24, 0), new Vector3(400, 10, Deep)).AddComponent<Rigidbody>();
-        Box(Add<DeathTrigger>("DeathTrigger", rig.transform).gameObject, new Vector3(0, -3.3f, 0), new Vector3(400, 2, Deep));
+        Box(Add<DeathTrigger>("DeathTrigger", rig.transform).gameObject, new Vector3(0, -5.2f, 0), new Vector3(400, 2, Deep));
         rig.AddComponent<Follow>();
         return rig;
     }

@@ -113,7 +113,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void BoostEndingOffAxisLandsOnFifthBlock()
+    public void BoostEndingLandsOnFifthBlock()
     {
         Game.Start(steer: Steering.Drag);
         Assert.True(Game.Until(() => C.isBoost, 30));
@@ -122,6 +122,14 @@ public class RuleTests
         Assert.True(Game.Until(() => !C.isBoost, 30));
         Assert.Equal(12, Ball.b.transform.position.x, 1);
         int landings = Game.P.landings;
+        Assert.True(Game.Until(() => Game.P.landings > landings + 5, 40));
+
+        // Seed 2's first boost ends over a fifth block that a NonStop stage left at half height.
+        Game.Start(seed: 2);
+        Assert.True(Game.Until(() => C.isBoost, 30));
+        Assert.True(Game.Until(() => !C.isBoost, 30));
+        Assert.Equal(0.5f, Spawner.s.blockList[4].sq.transform.localScale.y);
+        landings = Game.P.landings;
         Assert.True(Game.Until(() => Game.P.landings > landings + 5, 40));
     }
 
