@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -48,9 +49,9 @@ public struct GAME_CONFIG_RAW
 			{
 				type = item.type.ToString(),
 				length = string.Join(",",item.length.Select(p => p.ToString()).ToArray()),
-				blockSize = string.Join(",", item.blockSize.Select(p => p.ToString()).ToArray()),
-				distanceVertical = string.Join(",", item.distanceVertical.Select(p => p.ToString()).ToArray()),
-				distanceHorizontal = string.Join(",", item.distanceHorizontal.Select(p => p.ToString()).ToArray()),
+				blockSize = string.Join(",", item.blockSize.Select(p => p.ToString(CultureInfo.InvariantCulture)).ToArray()),
+				distanceVertical = string.Join(",", item.distanceVertical.Select(p => p.ToString(CultureInfo.InvariantCulture)).ToArray()),
+				distanceHorizontal = string.Join(",", item.distanceHorizontal.Select(p => p.ToString(CultureInfo.InvariantCulture)).ToArray()),
 			};
 			newList.Add(g);
 		}
@@ -72,9 +73,9 @@ public struct GAME_CONFIG_RAW
 				GAME_CONFIG g = new GAME_CONFIG(
 					(GAME_STAGE)Enum.Parse(typeof(GAME_STAGE), item.type),
 					Array.ConvertAll(item.length.Split(',').ToArray(), int.Parse),
-					Array.ConvertAll(item.blockSize.Split(',').ToArray(), float.Parse),
-					Array.ConvertAll(item.distanceVertical.Split(',').ToArray(), float.Parse),
-					Array.ConvertAll(item.distanceHorizontal.Split(',').ToArray(), float.Parse)
+					Array.ConvertAll(item.blockSize.Split(',').ToArray(), p => float.Parse(p, CultureInfo.InvariantCulture)),
+					Array.ConvertAll(item.distanceVertical.Split(',').ToArray(), p => float.Parse(p, CultureInfo.InvariantCulture)),
+					Array.ConvertAll(item.distanceHorizontal.Split(',').ToArray(), p => float.Parse(p, CultureInfo.InvariantCulture))
 				);
 				result.Add(g);
 			}

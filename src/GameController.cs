@@ -218,8 +218,6 @@ public class GameController : MonoBehaviour
         }
 
         AnalyticHelper.Song(SONG_STATUS.song_start, Spawner.s.song);
-        // This branch is overwritten by the StartTimeCount below, which resets playDuration even
-        // after a continue.
         if (replayCount > 0)
             ResumeTimeCount();
         else
@@ -227,7 +225,6 @@ public class GameController : MonoBehaviour
 
         isSwitchingLevel = false;
         game = true;
-        StartTimeCount();
         Ball.b.ph.Reset();
         callEvent((GameSubscriber s) => { s.gameStart(); });
 

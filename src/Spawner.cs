@@ -476,7 +476,7 @@ public class Spawner : MonoBehaviour,GameSubscriber
             gameStageId = stageArray[stageArrayId];
         }
         else
-        if (isDefault || newBackground)
+        if (isDefault)
         {
             gameStageId = 0;
         }
@@ -1024,8 +1024,7 @@ public class Spawner : MonoBehaviour,GameSubscriber
         prevStageId = 0;
         stageArrayId = -1;
         stageArray.Add(0);
-        // Intro levels hold stage 0 plus the stage whose index is the game level. The later loop
-        // still runs to maxStage, so maxStage must not exceed two here.
+        // Intro levels hold stage 0 plus the stage whose index is the game level.
         if(this.isIntroStage()){
             stageArray.Add(CoreData.GetGameLevel());
         }else{
@@ -1050,7 +1049,7 @@ public class Spawner : MonoBehaviour,GameSubscriber
 
         // The end trigger starts at -1 and adds each stage's length plus three linking blocks. The
         // difficulty sequence is replayed the same way PrepareStage will advance it.
-        for (int i = 0; i < maxStage; i++)
+        for (int i = 0; i < stageArray.Count; i++)
         {
             int _gameStageId = stageArray[i];
             difficultyId = GetDificultyId(i==0);

@@ -198,9 +198,7 @@ public class UserEntry
 		childUpdates ["/Users/" + auId + "/gameData"] = GetGameData ();
 		childUpdates ["/Users/" + auId + "/lang"] = Configuration.GetLanguageID ();
 		childUpdates ["/Users/" + auId + "/level"] = CoreData.GetGameLevel ();
-		// Local time on a 12-hour clock with no AM/PM marker, so 13:05 and 01:05 are both stored
-		// as 01:05.
-		childUpdates ["/Users/" + auId + "/lastDate"] = DateTime.Now.ToString ("yyyy-MM-dd hh:mm:ss");
+		childUpdates ["/Users/" + auId + "/lastDate"] = DateTime.Now.ToString ("yyyy-MM-dd HH:mm:ss");
 		childUpdates ["/Users/" + auId + "/version"] = Application.version;
 		if (createdDate != null) {
 			childUpdates ["/Users/" + auId + "/createdDate"] = createdDate;
@@ -376,6 +374,9 @@ public class UserEntry
 			FirebaseSDK.instance.db.Child ("/LeaderBoards/Total/" + auId).RemoveValueAsync ();
 			foreach (Item song in RemoteFilesData.instance.songList.Values) {
 				FirebaseSDK.instance.db.Child ("/LeaderBoards/" + Util.SongToBoardId (song.path) + "/" + auId).RemoveValueAsync ();
+			}
+			if (fbId != null) {
+				FirebaseSDK.instance.db.Child ("/Links/" + fbId).RemoveValueAsync ();
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -140,6 +141,7 @@ public class JobTests
         Assert.True(Ball.b.transform.position.y - y > 300);
         Assert.NotEqual(bg, Spawner.s.currentBg);
         Color body = Spawner.s.colorSet[Spawner.s.currentBg].blockBody;
+        Assert.Equal(1, body.a);
         Assert.All(Blocks, b => Assert.Equal(body, b.ma[1].color));
         int landings = Game.P.landings;
         Assert.True(Game.Until(() => Game.P.landings >= landings + 8, 40));
@@ -169,6 +171,10 @@ public class JobTests
         Assert.True(Game.Until(() => Game.P.landings >= landings + 3, 25));
         Assert.Equal("2", UIController.ui.levelUI.levelText.text);
         Assert.Equal(2 * (Game.P.landings - landings), C.GetScore() - score);
+
+        // An intro level under the new rule keeps its two stages, whatever the start length.
+        Game.Start(Game.Level, remote: new() { ["Phases_NewRule"] = "true", ["Level_StartLength"] = "3" });
+        Assert.True(Game.Until(() => CoreData.GetGameLevel() == 2, 20));
     }
 
     [Fact]
@@ -201,6 +207,20 @@ public class JobTests
         Game.Until(() => true);
         Assert.Equal(Game.Describe(table), Game.Describe(GAME_CONFIG.config));
         Assert.Equal(GAME_STAGE.Relax, Blocks[0].currentStage);
+
+        // A device that writes decimals with a comma reads and writes the table the same.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        List<GAME_CONFIG> read;
+        try
+        {
+            read = GAME_CONFIG_RAW.FromJson(GAME_CONFIG_RAW.ToJson(table));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(Game.Describe(table), Game.Describe(read));
 
         Game.Start(remote: new() { ["Phases"] = "{\"data\": [" });
         Game.Until(() => true);

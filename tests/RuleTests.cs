@@ -78,6 +78,17 @@ public class RuleTests
     }
 
     [Fact]
+    public void EndlessNewBackgroundStageSoundsCheckpoint()
+    {
+        Game.Start();
+        Game.Until(() => true);
+        Spawner.s.spawnCount = 20;
+        Game.Log.GetStringBuilder().Clear();
+        Spawner.s.PrepareStage(false, true);
+        Assert.Contains("[sound] checkpoint", Game.Log.ToString());
+    }
+
+    [Fact]
     public void SpeedSteps()
     {
         Game.Start();
